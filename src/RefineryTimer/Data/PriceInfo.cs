@@ -1,0 +1,10 @@
+namespace RefineryTimer.Data
+{
+	/// <summary>
+	/// Price of one material in aUEC per SCU.
+	/// </summary>
+	public class PriceInfo
+	{
+		public double AveragePrice { get; set; }
+	}
+}
