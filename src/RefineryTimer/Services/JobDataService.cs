@@ -29,7 +29,7 @@ namespace RefineryTimer.Services
 
 		public void SaveJobs(List<RefineryJob> jobs)
 		{
-			_host.SetSetting("RefineryTimer_Jobs", JsonConvert.SerializeObject(jobs, Formatting.Indented));
+			_host.SetSetting("RefineryTimer_Jobs", JsonConvert.SerializeObject(jobs));
 		}
 	}
 }
