@@ -53,7 +53,7 @@ namespace RefineryTimer.Services
 		private void CheckJobs()
 		{
 			if (!_running) return;
-			foreach (var job in _jobs.ToArray())
+			foreach (var job in _jobs)
 			{
 				if (job.IsArchived) continue;
 				if (job.IsFinished)
