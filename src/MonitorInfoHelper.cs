@@ -26,8 +26,10 @@ public static class MonitorInfoHelper
 		_monitorNamesCache = new Dictionary<string, string>();
 		try
 		{
-			var searcher = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM WmiMonitorID");
-			foreach (ManagementObject monitor in searcher.Get())
+			using (var searcher = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM WmiMonitorID"))
+			using (var monitors = searcher.Get())
+			foreach (ManagementObject monitor in monitors)
+			using (monitor)
 			{
 				if (!(monitor["InstanceName"] is string instanceName)) continue;
 				if (!(monitor["UserFriendlyName"] is ushort[] nameChars)) continue;

@@ -50,14 +50,14 @@ namespace RefineryTimer
 				CitizenHaulerCachePath = host.GetSetting("RefineryTimer_CitizenHaulerCachePath", "")
 			};
 
-			// Only JsonSerializationException is caught; a stored "null" deserializes to null and
+			// Malformed or unreadable price text is caught; a stored "null" deserializes to null and
 			// is replaced by an empty dictionary instead.
 			try
 			{
 				string pricesJson = host.GetSetting("RefineryTimer_MaterialPrices", "{}");
 				_settings.MaterialPrices = JsonConvert.DeserializeObject<Dictionary<string, PriceInfo>>(pricesJson) ?? new Dictionary<string, PriceInfo>();
 			}
-			catch (JsonSerializationException)
+			catch (JsonException)
 			{
 				_settings.MaterialPrices = new Dictionary<string, PriceInfo>();
 				// Overwrites the unreadable price setting so the same failure does not repeat on

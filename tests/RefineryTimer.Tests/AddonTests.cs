@@ -15,15 +15,17 @@ namespace RefineryTimer.Tests
     /// </summary>
     public class AddonTests
     {
-        [Fact]
-        public void Initialize_FallsBackToDefaultsAndRewritesUnreadablePrices()
+        [Theory]
+        [InlineData("[\"Gold\"]")]
+        [InlineData("{\"Gold\":{\"Pri")]
+        public void Initialize_FallsBackToDefaultsAndRewritesUnreadablePrices(string storedPrices)
         {
             string path = TestHost.NewSettingsPath();
             File.WriteAllText(path, JsonConvert.SerializeObject(new Dictionary<string, string>
             {
                 ["RefineryTimer_PreNotificationMinutes"] = "soon",
                 ["RefineryTimer_NotificationDurationSeconds"] = "",
-                ["RefineryTimer_MaterialPrices"] = "[\"Gold\"]"
+                ["RefineryTimer_MaterialPrices"] = storedPrices
             }));
             using (var host = TestHost.Create(path))
             {
