@@ -180,7 +180,7 @@ namespace RefineryTimer.UI
 			{
 				if (Convert.ToBoolean(row.Cells["Selected"].Value))
 				{
-					string name = row.Cells["MaterialName"].Value.ToString() ?? "";
+					string name = row.Cells["MaterialName"].Value.ToString();
 					double.TryParse(row.Cells["Quantity"].Value?.ToString() ?? "0", out double quantity);
 					if (quantity > 0)
 					{

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using RefineryTimer.Data;
 using System.Reflection;
-using RefineryTimer;
 using SCOverlay.API;
 
 namespace RefineryTimer.UI
@@ -31,7 +30,7 @@ namespace RefineryTimer.UI
         /// The default sort is by end time ascending, so the soonest-finishing job is listed first.
         /// </summary>
         private string _sortColumn = "EndTime";
-        private System.ComponentModel.ListSortDirection _sortDirection = System.ComponentModel.ListSortDirection.Ascending;
+        private ListSortDirection _sortDirection = ListSortDirection.Ascending;
 
         public JobsForm(IAddonHost host, List<RefineryJob> jobs, Settings settings, Action<List<RefineryJob>> onJobsUpdated, Func<bool, Task> updatePricesDelegate)
         {
@@ -42,11 +41,11 @@ namespace RefineryTimer.UI
             _updatePricesDelegate = updatePricesDelegate;
 
             this.Text = _host.T("refinery.menu.root");
-            this.Size = new System.Drawing.Size(800, 400);
+            this.Size = new Size(800, 400);
             this.BackColor = Color.FromArgb(35, 35, 38);
             this.ForeColor = Color.Gainsboro;
             this.FormBorderStyle = FormBorderStyle.Sizable;
-            this.MinimumSize = new System.Drawing.Size(600, 300);
+            this.MinimumSize = new Size(600, 300);
             this.StartPosition = FormStartPosition.CenterScreen;
             this.TopMost = true;
 
@@ -150,7 +149,7 @@ namespace RefineryTimer.UI
         /// Clicking the active sort column flips its direction; clicking any other column sorts by
         /// it ascending.
         /// </summary>
-        private void OnGridColumnHeaderMouseClick(object? sender, DataGridViewCellMouseEventArgs e)
+        private void OnGridColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
         {
             string sortColumn = _dataGridView.Columns[e.ColumnIndex].Name;
             if (_sortColumn == sortColumn)
@@ -196,8 +195,7 @@ namespace RefineryTimer.UI
                     break;
             }
 
-            var sortedJobsList = sortedJobs.ToList();
-            foreach (var job in sortedJobsList)
+            foreach (var job in sortedJobs)
             {
                 TimeSpan remaining = job.TimeRemaining;
                 string timeText = job.IsFinished ? _host.T("refinery.jobs.finished") : $"{(int)remaining.TotalHours:00}:{remaining.Minutes:00}:{remaining.Seconds:00}";
@@ -208,7 +206,7 @@ namespace RefineryTimer.UI
             }
         }
 
-        private void OnAddJobClick(object? sender, EventArgs e)
+        private void OnAddJobClick(object sender, EventArgs e)
         {
             using (var form = new AddJobForm(_host))
             {
@@ -222,7 +220,7 @@ namespace RefineryTimer.UI
             }
         }
 
-        private void OnRemoveOrArchiveJobClick(object? sender, EventArgs e)
+        private void OnRemoveOrArchiveJobClick(object sender, EventArgs e)
         {
             if (_dataGridView.SelectedRows.Count == 0) return;
 
@@ -253,7 +251,7 @@ namespace RefineryTimer.UI
         /// The handler is async void because it is an event handler. Prices are refreshed before
         /// the details dialog opens so its value uses the latest prices.
         /// </summary>
-        private async void OnGridCellDoubleClick(object? sender, DataGridViewCellEventArgs e)
+        private async void OnGridCellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
             // A negative row index means the header was double-clicked.
             if (e.RowIndex < 0) return;
