@@ -65,16 +65,16 @@ namespace RefineryTimer.UI
                 {
                     // Quantities are held in cSCU and prices are per SCU, so 100 cSCU makes 1 SCU;
                     // e.g. 250 cSCU at an average price of 4000 adds 2.5 × 4000 = 10000.
-                    double valueInScu = material.QuantityCscu / 100.0;
-                    totalValue += valueInScu * priceInfo.AveragePrice;
+                    double quantityInScu = material.QuantityCscu / 100.0;
+                    totalValue += quantityInScu * priceInfo.AveragePrice;
                 }
             }
 
             double totalScu = totalQuantity / 100.0;
             // The localized format string receives the raw cSCU total as argument 0 and the SCU
             // total as argument 1, so a translation must keep both placeholders in that order.
-            var pricesString = string.Format(host.T("refinery.details.totalQuantity"), totalQuantity, totalScu);
-            var lblTotalQty = new Label { Text = pricesString, Location = new Point(15, 400), AutoSize = true, Font = new Font("Segoe UI", 12, FontStyle.Bold) };
+            var totalQuantityText = string.Format(host.T("refinery.details.totalQuantity"), totalQuantity, totalScu);
+            var lblTotalQty = new Label { Text = totalQuantityText, Location = new Point(15, 400), AutoSize = true, Font = new Font("Segoe UI", 12, FontStyle.Bold) };
             var lblTotalValue = new Label { Text = $"Geschätzter Wert: {totalValue:N0} aUEc", Location = new Point(15, 430), AutoSize = true, Font = new Font("Segoe UI", 12, FontStyle.Bold), ForeColor = Color.LightGreen };
             // The footnote only reports which source the settings flag names; the sum above is
             // computed the same way either way.

@@ -95,11 +95,11 @@ namespace RefineryTimer.UI
 
         private void CycleHudMonitor()
         {
-            int maxIndex = Screen.AllScreens.Length;
-            if (maxIndex == 0) return;
+            int screenCount = Screen.AllScreens.Length;
+            if (screenCount == 0) return;
             // Wraps back to the first screen after the last one. The updated value is saved to
             // host settings and the menu is re-taken so the label refreshes.
-            _settings.NotificationMonitor = (_settings.NotificationMonitor + 1) % maxIndex;
+            _settings.NotificationMonitor = (_settings.NotificationMonitor + 1) % screenCount;
             _host.SetSetting("RefineryTimer_NotificationMonitor", _settings.NotificationMonitor.ToString());
             _host.TakeMenuControl(this._addonInstance, GoBack);
         }
